@@ -258,6 +258,8 @@ namespace Shared.Helpers
 
         private const int WM_GETMINMAXINFO = 0x24;
 
+        private const int MONITOR_DEFAULTTONEAREST = 2;
+
         [DllImport("user32")]
         internal static extern bool GetMonitorInfo(IntPtr hMonitor, MONITORINFO lpmi);
 
@@ -303,6 +305,51 @@ namespace Shared.Helpers
                     break;
             }
             return (IntPtr)0;
+        }
+
+        /// <summary>
+        /// Maximizes a window without system chrome over the work area of its nearest monitor, not
+        /// over the taskbar. An auto-hidden taskbar keeps one pixel free on its edge, so it can still
+        /// come up.
+        /// </summary>
+        private static void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)
+        {
+            var mmi = (MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MINMAXINFO));
+
+            IntPtr monitor = MonitorFromWindow(hwnd, MONITOR_DEFAULTTONEAREST);
+            var monitorInfo = new MONITORINFO();
+            if (monitor != IntPtr.Zero && GetMonitorInfo(monitor, monitorInfo))
+            {
+                // The maximized position is relative to the monitor's top-left corner.
+                RECT work = monitorInfo.rcWork;
+                RECT area = monitorInfo.rcMonitor;
+                mmi.ptMaxPosition = new POINT(work.left - area.left, work.top - area.top);
+                mmi.ptMaxSize = new POINT(work.right - work.left, work.bottom - work.top);
+
+                var taskbar = new Taskbar();
+                if (taskbar.IsValidTaskbar && taskbar.AutoHide)
+                {
+                    switch (taskbar.Position)
+                    {
+                        case TaskbarPosition.Left:
+                            mmi.ptMaxPosition.x += 1;
+                            mmi.ptMaxSize.x -= 1;
+                            break;
+                        case TaskbarPosition.Top:
+                            mmi.ptMaxPosition.y += 1;
+                            mmi.ptMaxSize.y -= 1;
+                            break;
+                        case TaskbarPosition.Right:
+                            mmi.ptMaxSize.x -= 1;
+                            break;
+                        case TaskbarPosition.Bottom:
+                            mmi.ptMaxSize.y -= 1;
+                            break;
+                    }
+                }
+            }
+
+            Marshal.StructureToPtr(mmi, lParam, true);
         }
 
         /// <summary>

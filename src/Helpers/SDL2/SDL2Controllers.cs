@@ -90,6 +90,9 @@ namespace Shared.Helpers.SDL2
             if (controller == IntPtr.Zero)
                 return false;
 
+            // Events after device-added carry the joystick's instance id, not the device index.
+            id = SDL.SDL_JoystickInstanceID(SDL.SDL_GameControllerGetJoystick(controller));
+
             if (FindController(id) != null)
                 return false;
 

@@ -1,0 +1,7 @@
+namespace Shared.DataModel.Settings
+{
+    public class Preferences
+    {
+        public eEdition DefaultEdition { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Shared.DataModel.Settings
+{
+    public enum eEdition
+    {
+        Classic,
+        Definitive
+    }
+}

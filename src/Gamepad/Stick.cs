@@ -1,0 +1,8 @@
+namespace Shared.Gamepad
+{
+    public enum Stick
+    {
+        Left,
+        Right
+    }
+}

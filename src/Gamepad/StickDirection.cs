@@ -1,0 +1,10 @@
+namespace Shared.Gamepad
+{
+    public enum StickDirection
+    {
+        Up,
+        Down,
+        Left,
+        Right
+    }
+}
