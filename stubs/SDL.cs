@@ -41,7 +41,8 @@ namespace SDL2Binding
             SDL_CONTROLLER_BUTTON_DPAD_UP,
             SDL_CONTROLLER_BUTTON_DPAD_DOWN,
             SDL_CONTROLLER_BUTTON_DPAD_LEFT,
-            SDL_CONTROLLER_BUTTON_DPAD_RIGHT
+            SDL_CONTROLLER_BUTTON_DPAD_RIGHT,
+            SDL_CONTROLLER_BUTTON_MISC1
         }
 
         public enum SDL_GameControllerAxis : sbyte

@@ -11,7 +11,7 @@ namespace Stubs
         private readonly IntPtr m_Joystick;
 
         /// <summary>
-        /// Attaches a controller with SDL's 6 axes and 15 buttons, in SDL's own order, and opens it.
+        /// Attaches a controller with SDL's 6 axes and first 16 buttons, in SDL's own order, and opens it.
         /// </summary>
         public VirtualPad()
         {
@@ -20,7 +20,7 @@ namespace Stubs
                 version = 1,
                 type = SDL.SDL_JOYSTICK_TYPE_GAMECONTROLLER,
                 naxes = 6,
-                nbuttons = 15,
+                nbuttons = 16,
                 name = "Virtual Pad"
             };
             m_DeviceIndex = SDL.SDL_JoystickAttachVirtualEx(ref desc);

@@ -97,6 +97,16 @@ namespace Shared.Tests
         }
 
         [Fact]
+        public void UnmappedButton_ReachesTheEventsAsInvalid()
+        {
+            var pad = Attach();
+
+            Send(pad, "misc1 down", "misc1 up", "a down", "detach");
+
+            Assert.Equal(new[] { "added", "Invalid down", "Invalid up", "A down", "A up", "removed" }, m_Seen);
+        }
+
+        [Fact]
         public void Axis_UnderTheDeadzone_ReadsZero()
         {
             var pad = Attach();

@@ -13,8 +13,8 @@ namespace Shared.Helpers.SDL2
     public class SDL2Controllers : IDisposable
     {
         /// <summary>
-        /// Static and filled once by the static constructor. A button code missing from the map
-        /// throws KeyNotFoundException on lookup.
+        /// Static and filled once by the static constructor. A button code missing from the map,
+        /// such as a misc or paddle button, is reported as Button.Invalid.
         /// </summary>
         private static IDictionary<SDL.SDL_GameControllerButton, Button> m_InputMap;
         private ICollection<Controller> m_Controllers;
@@ -144,13 +144,13 @@ namespace Shared.Helpers.SDL2
                 controller = FindController(buttonEvent.which);
             }
 
-            controller.UpdateButton(m_InputMap[buttonEvent.button], false);
+            controller.UpdateButton(m_InputMap.TryGetValue(buttonEvent.button, out var button) ? button : Button.Invalid, false);
         }
 
         private void EventButtonDown(SDL.SDL_ControllerButtonEvent buttonEvent)
         {
             // Button-down from an untracked id is ignored. It does not add the controller.
-            FindController(buttonEvent.which)?.UpdateButton(m_InputMap[buttonEvent.button], true);
+            FindController(buttonEvent.which)?.UpdateButton(m_InputMap.TryGetValue(buttonEvent.button, out var button) ? button : Button.Invalid, true);
         }
 
         private void EventAxis(SDL.SDL_ControllerAxisEvent axisEvent)
