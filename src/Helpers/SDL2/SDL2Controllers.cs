@@ -84,7 +84,7 @@ namespace Shared.Helpers.SDL2
         private bool AddController(int id)
         {
             // The device is opened before checking for a duplicate. For an id that is already
-            // tracked, this returns false without closing the new handle.
+            // tracked, the new handle is closed again and this returns false.
             var controller = SDL.SDL_GameControllerOpen(id);
 
             if (controller == IntPtr.Zero)
@@ -94,7 +94,10 @@ namespace Shared.Helpers.SDL2
             id = SDL.SDL_JoystickInstanceID(SDL.SDL_GameControllerGetJoystick(controller));
 
             if (FindController(id) != null)
+            {
+                SDL.SDL_GameControllerClose(controller);
                 return false;
+            }
 
             if (m_Controllers == null)
                 m_Controllers = new List<Controller>(4);
