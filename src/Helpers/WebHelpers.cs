@@ -36,19 +36,20 @@ namespace Shared.Helpers
 
     public static class WebHelpers
     {
-        public static void DownloadFile(string url, string path, int timeout = 10000)
+        public static bool DownloadFile(string url, string path, int timeout = 10000)
         {
             using var client = new TimedWebClient(timeout);
 
-            // Failures are only logged with the message; callers are not told that the download
-            // did not happen, and the target file may be absent or partial.
+            // A failure is logged with its message, not thrown, and returns false.
             try
             {
                 client.DownloadFile(url, path);
+                return true;
             }
             catch (Exception ex)
             {
                 LogHelper.Write(ELogLevel.Error, "Unable to download {0}: {1}", url, ex.Message);
+                return false;
             }
         }
     }
