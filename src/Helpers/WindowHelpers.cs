@@ -246,13 +246,13 @@ namespace Shared.Helpers
             public RECT rcDevice;
         }
 
-        private const int SM_SHOWMAXIMIZED = 3;
+        private const int SW_SHOWMAXIMIZED = 3;
 
         private const int SM_CXMAXTRACK = 59;
 
         private const int SM_CYMAXTRACK = 60;
 
-        private const int WM_BUTTONDOWN = 519;
+        private const int WM_MBUTTONDOWN = 519;
 
         private const int WM_NCLBUTTONDBLCLK = 163;
 
@@ -264,7 +264,7 @@ namespace Shared.Helpers
         internal static extern bool GetMonitorInfo(IntPtr hMonitor, MONITORINFO lpmi);
 
         [DllImport("user32")]
-        internal static extern IntPtr MonitorFromWindow(IntPtr hMonitor, int flags);
+        internal static extern IntPtr MonitorFromWindow(IntPtr hwnd, int flags);
 
         [DllImport("user32")]
         internal static extern IntPtr MonitorFromPoint(POINT pt, int flags);
@@ -300,7 +300,7 @@ namespace Shared.Helpers
                     // it.
                     handled = true;
                     break;
-                case WM_BUTTONDOWN:
+                case WM_MBUTTONDOWN:
                     handled = true;
                     break;
             }
