@@ -79,14 +79,11 @@ namespace Shared.Helpers
                 // The way we'll get information about the taskbar is
                 // by using SHAppBarMessage. This sends an appbar
                 // message to the system.
-                APPBARDATA data = new APPBARDATA
+                APPBARDATA pData = new APPBARDATA
                 {
                     cbSize = (uint)Marshal.SizeOf(typeof(APPBARDATA)),
                     hWnd = handle
                 };
-                // The copy is passed by ref so SHAppBarMessage can fill in uEdge and rc, while the
-                // initial data stays as built.
-                APPBARDATA pData = data;
 
                 // First we'll get the position of the taskbar.
                 IntPtr result = SHAppBarMessage(ABM.GetTaskbarPos, ref pData);
@@ -304,7 +301,7 @@ namespace Shared.Helpers
                     handled = true;
                     break;
             }
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
         /// <summary>
