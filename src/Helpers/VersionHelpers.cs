@@ -74,9 +74,9 @@ namespace Shared.Helpers
                 var moduleList = dump.ReadModuleList();
                 // The first module whose file name matches the game's executable pattern is taken
                 // as the version source; with no match the result is empty.
-                var dumpScriptExtender = moduleList.FirstOrDefault(e => exeRegex.IsMatch(e.FileName));
+                var gameModule = moduleList.FirstOrDefault(e => exeRegex.IsMatch(e.FileName));
 
-                if (dumpScriptExtender == null)
+                if (gameModule == null)
                 {
                     return string.Empty;
                 }
@@ -87,7 +87,7 @@ namespace Shared.Helpers
                         // Only the last three parts after a leading 4 are captured; if the match
                         // fails, every group is empty and padding yields "4.1.1.0000000".
                         Regex r = new Regex(@"4\.([0-9]+)\.([0-9]+)\.([0-9]+)", RegexOptions.Compiled);
-                        var m = r.Match(dumpScriptExtender.FileVersion);
+                        var m = r.Match(gameModule.FileVersion);
 
                         string[] parts = new string[] { m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value };
 
@@ -104,7 +104,7 @@ namespace Shared.Helpers
                         return "4.1.1." + parts[0] + parts[1] + parts[2];
 
                     default:
-                        return dumpScriptExtender.FileVersion;
+                        return gameModule.FileVersion;
                 }
 
             }
